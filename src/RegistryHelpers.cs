@@ -74,8 +74,7 @@ namespace ConfigurationApp.Utilities
                     {
                         if (rkey != null)
                         {
-                            // defaultValue is returned only when the key exists but the value does
-                            // not; a stored value of another type makes the cast throw
+                            // A stored value of another type makes the cast throw
                             // InvalidCastException.
                             return ((T)rkey.GetValue(valueName, defaultValue));
                         }
@@ -86,9 +85,8 @@ namespace ConfigurationApp.Utilities
                 }
             }
 
-            // Reached only when the key is absent in both views, and then default(T) is returned,
-            // not defaultValue.
-            return default(T);
+            // Reached only when the key is absent in both views.
+            return defaultValue;
         }
 
         public T GetRegistryValue<T>(RegistryHive root, string keyPath, string valueName, T defaultValue, bool is64Bit)
@@ -104,12 +102,10 @@ namespace ConfigurationApp.Utilities
                 {
                     if (rkey != null)
                     {
-                        // As in the two-view overload, defaultValue covers a missing value only; a
-                        // missing key falls through to default(T).
                         return ((T)rkey.GetValue(valueName, defaultValue));
                     }
 
-                    return default(T);
+                    return defaultValue;
                 }
             }
         }
@@ -135,9 +131,8 @@ namespace ConfigurationApp.Utilities
 
                     foreach (var name in valueNames)
                     {
-                        // A value holding something other than a string array fails this cast with
-                        // InvalidCastException instead of being skipped.
-                        var arrayValue = (string[])key.GetValue(name);
+                        // A value holding something other than a string array is skipped.
+                        var arrayValue = key.GetValue(name) as string[];
 
                         if (arrayValue != null)
                         {
