@@ -94,14 +94,13 @@ namespace ConfigurationApp.Utilities.Tests
       Assert.Equal("Stopped Stopped Stopped Running", Statuses("Db", "App", "Cache", "Other"));
     }
 
+    public static TheoryData<string> EveryStatus => new TheoryData<string>
+    {
+      "Paused", "PausePending", "StartPending", "StopPending", "ContinuePending", "Stopped", "Running"
+    };
+
     [Theory]
-    [InlineData("Paused")]
-    [InlineData("PausePending")]
-    [InlineData("StartPending")]
-    [InlineData("StopPending")]
-    [InlineData("ContinuePending")]
-    [InlineData("Stopped")]
-    [InlineData("Running")]
+    [MemberData(nameof(EveryStatus))]
     public void StartService_ReachesRunningFromEveryState(string status)
     {
       Table($"Db {status}");
@@ -112,13 +111,7 @@ namespace ConfigurationApp.Utilities.Tests
     }
 
     [Theory]
-    [InlineData("Paused")]
-    [InlineData("PausePending")]
-    [InlineData("StartPending")]
-    [InlineData("StopPending")]
-    [InlineData("ContinuePending")]
-    [InlineData("Stopped")]
-    [InlineData("Running")]
+    [MemberData(nameof(EveryStatus))]
     public void StopService_ReachesStoppedFromEveryState(string status)
     {
       Table($"Db {status}");
