@@ -97,6 +97,9 @@ namespace ConfigurationApp.Utilities
         // Closing stdin ends cmd.exe's input so it exits after the command and WaitForExit can
         // return.
         process.StandardInput.Close();
+        // The redirected output is read to its end so a long output cannot fill the pipe and
+        // block the child.
+        process.StandardOutput.ReadToEnd();
         process.WaitForExit();
       }
       finally

@@ -125,8 +125,12 @@ namespace ConfigurationApp.Utilities
             {
                 using (var key = hklm.OpenSubKey(keyPath, true))
                 {
-                    // key is null when keyPath does not exist, so this line throws
-                    // NullReferenceException for a missing key.
+                    // Nothing to remove when keyPath does not exist.
+                    if (key == null)
+                    {
+                        return;
+                    }
+
                     var valueNames = key.GetValueNames();
 
                     foreach (var name in valueNames)

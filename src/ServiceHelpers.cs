@@ -153,14 +153,15 @@ namespace ConfigurationApp.Utilities
 
             try
             {
-                var controller = GetService(svsName);
-
-                if (controller != null && controller.Status != ServiceControllerStatus.Stopped)
+                using (var controller = GetService(svsName))
                 {
-                    _log.Info(svsName);
-                    // StopService looks the service up again by name; controller is used only to
-                    // skip services that are already stopped.
-                    StopService(svsName);
+                    if (controller != null && controller.Status != ServiceControllerStatus.Stopped)
+                    {
+                        _log.Info(svsName);
+                        // StopService looks the service up again by name; controller is used
+                        // only to skip services that are already stopped.
+                        StopService(svsName);
+                    }
                 }
 
                 // A missing service also ends here as success, without any fallback.
@@ -260,16 +261,16 @@ namespace ConfigurationApp.Utilities
                 var dependencies = new List<string>();
                 var services = GetServices(serviceNames);
 
-                // Names are matched case-insensitively, while duplicate names in serviceNames
-                // still count, so duplicates cause a not-found exception.
-                if (!ignoreMissingServices && services.Length != serviceNames.Count)
+                // Names are matched case-insensitively, so duplicates in serviceNames count once.
+                var nameCount = serviceNames.Distinct(StringComparer.OrdinalIgnoreCase).Count();
+                if (!ignoreMissingServices && services.Length != nameCount)
                 {
-                    if (serviceNames.Count - services.Length == 1)
+                    if (nameCount - services.Length == 1)
                     {
-                        throw new ServiceNotFoundException(serviceNames.Except(services.Select(a => a.ServiceName)).FirstOrDefault());
+                        throw new ServiceNotFoundException(serviceNames.Except(services.Select(a => a.ServiceName), StringComparer.OrdinalIgnoreCase).FirstOrDefault());
                     }
 
-                    throw new ServicesNotFoundException(serviceNames.Except(services.Select(a => a.ServiceName)).ToList());
+                    throw new ServicesNotFoundException(serviceNames.Except(services.Select(a => a.ServiceName), StringComparer.OrdinalIgnoreCase).ToList());
                 }
 
                 foreach (var service in services)
@@ -552,7 +553,10 @@ namespace ConfigurationApp.Utilities
 
         public bool IsServiceInstalled(string serviceName)
         {
-            return GetService(serviceName) != null;
+            using (var service = GetService(serviceName))
+            {
+                return service != null;
+            }
         }
 
         public bool EnsureServiceRunning(string serviceName)
@@ -565,10 +569,12 @@ namespace ConfigurationApp.Utilities
             try
             {
                 StartService(serviceName);
-                var service = GetService(serviceName);
                 // A fresh controller is fetched because the one StartService used has been
                 // disposed; it can be null if the service was removed in between.
-                return service.Status == ServiceControllerStatus.Running;
+                using (var service = GetService(serviceName))
+                {
+                    return service.Status == ServiceControllerStatus.Running;
+                }
             }
             catch (Exception ex)
             {
@@ -588,8 +594,10 @@ namespace ConfigurationApp.Utilities
             try
             {
                 StopService(serviceName);
-                var service = GetService(serviceName);
-                return service.Status == ServiceControllerStatus.Stopped;
+                using (var service = GetService(serviceName))
+                {
+                    return service.Status == ServiceControllerStatus.Stopped;
+                }
             }
             catch (Exception ex)
             {

@@ -36,11 +36,13 @@ namespace ConfigurationApp.Utilities.Tests
     }
 
     [Fact]
-    public void GetRegistryValue_ReturnsTheGivenDefaultWhenTheKeyIsMissing()
+    public void MissingKey_ReadsTheGivenDefaultAndRemovesNothing()
     {
       Assert.Equal("fallback", _registry.GetRegistryValue(Root, _keyPath, "Name", "fallback"));
       Assert.Equal(7, _registry.GetRegistryValue(Root, _keyPath, "Name", 7, true));
       Assert.False(_registry.RemoveRegistryValue(Root, _keyPath, "Name"));
+      _registry.RemoveRegistryKeyByValue(Root, _keyPath, "value", true);
+      Assert.False(_registry.Exists(Root, _keyPath, true));
     }
 
     [Fact]
