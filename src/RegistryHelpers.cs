@@ -29,12 +29,12 @@ namespace ConfigurationApp.Utilities
 
             // The view decides which physical key is used: on a 64-bit OS a 32-bit view path under
             // SOFTWARE is redirected, so the same keyPath can name two different keys.
-            using (var hklm = RegistryKey.OpenBaseKey(root, is64Bit ? RegistryView.Registry64 : RegistryView.Registry32))
+            using (var baseKey = RegistryKey.OpenBaseKey(root, is64Bit ? RegistryView.Registry64 : RegistryView.Registry32))
             {
                 // CreateSubKey opens the key if it already exists, so calling this twice is
                 // harmless; the returned handle is disposed at once because only the side effect
                 // is wanted.
-                using (hklm.CreateSubKey(keyPath))
+                using (baseKey.CreateSubKey(keyPath))
                 {
                 }
             }
@@ -46,13 +46,13 @@ namespace ConfigurationApp.Utilities
         /// </summary>
         public bool Exists(RegistryHive root, string keyPath, bool is64Bit)
         {
-            using (var hklm = RegistryKey.OpenBaseKey(root, is64Bit ? RegistryView.Registry64 : RegistryView.Registry32))
+            using (var baseKey = RegistryKey.OpenBaseKey(root, is64Bit ? RegistryView.Registry64 : RegistryView.Registry32))
             {
-                using (var rkey = hklm.OpenSubKey(keyPath))
+                using (var key = baseKey.OpenSubKey(keyPath))
                 {
                     // A key that exists but cannot be opened for reading throws rather than
                     // returning false.
-                    return rkey != null;
+                    return key != null;
                 }
             }
         }
@@ -66,17 +66,17 @@ namespace ConfigurationApp.Utilities
 
             // The 32-bit view is tried first, so when the key exists in both views the 32-bit
             // value wins.
-            foreach (var is64Bit in new[] { RegistryView.Registry32, RegistryView.Registry64 })
+            foreach (var view in new[] { RegistryView.Registry32, RegistryView.Registry64 })
             {
-                using (var hklm = RegistryKey.OpenBaseKey(root, is64Bit))
+                using (var baseKey = RegistryKey.OpenBaseKey(root, view))
                 {
-                    using (var rkey = hklm.OpenSubKey(keyPath))
+                    using (var key = baseKey.OpenSubKey(keyPath))
                     {
-                        if (rkey != null)
+                        if (key != null)
                         {
                             // A stored value of another type makes the cast throw
                             // InvalidCastException.
-                            return ((T)rkey.GetValue(valueName, defaultValue));
+                            return (T)key.GetValue(valueName, defaultValue);
                         }
 
                         // The key is missing in this view, so the other view is tried next.
@@ -96,13 +96,13 @@ namespace ConfigurationApp.Utilities
                 throw new ArgumentNullException(nameof(keyPath));
             }
 
-            using (var hklm = RegistryKey.OpenBaseKey(root, is64Bit ? RegistryView.Registry64 : RegistryView.Registry32))
+            using (var baseKey = RegistryKey.OpenBaseKey(root, is64Bit ? RegistryView.Registry64 : RegistryView.Registry32))
             {
-                using (var rkey = hklm.OpenSubKey(keyPath))
+                using (var key = baseKey.OpenSubKey(keyPath))
                 {
-                    if (rkey != null)
+                    if (key != null)
                     {
-                        return ((T)rkey.GetValue(valueName, defaultValue));
+                        return (T)key.GetValue(valueName, defaultValue);
                     }
 
                     return defaultValue;
@@ -121,9 +121,9 @@ namespace ConfigurationApp.Utilities
                 throw new ArgumentNullException(nameof(keyPath));
             }
 
-            using (var hklm = RegistryKey.OpenBaseKey(root, is64Bit ? RegistryView.Registry64 : RegistryView.Registry32))
+            using (var baseKey = RegistryKey.OpenBaseKey(root, is64Bit ? RegistryView.Registry64 : RegistryView.Registry32))
             {
-                using (var key = hklm.OpenSubKey(keyPath, true))
+                using (var key = baseKey.OpenSubKey(keyPath, true))
                 {
                     // Nothing to remove when keyPath does not exist.
                     if (key == null)
@@ -148,7 +148,7 @@ namespace ConfigurationApp.Utilities
                             // "MyApp2".
                             if (joinedValues.ToLower().IndexOf(value.ToLower()) >= 0)
                             {
-                                key?.DeleteValue(name, false);
+                                key.DeleteValue(name, false);
                             }
                         }
                     }
@@ -169,21 +169,21 @@ namespace ConfigurationApp.Utilities
                 throw new ArgumentNullException(nameof(keyPath));
             }
 
-            using (var hklm = RegistryKey.OpenBaseKey(root, is64Bit ? RegistryView.Registry64 : RegistryView.Registry32))
+            using (var baseKey = RegistryKey.OpenBaseKey(root, is64Bit ? RegistryView.Registry64 : RegistryView.Registry32))
             {
                 if (recursive)
                 {
                     _log.Debug(@"Recursively deleting HKLM\{keyPath} (if it exists)", keyPath);
                     // With throwOnMissingSubKey false, a missing key is not an error; the whole
                     // subtree is removed.
-                    hklm.DeleteSubKeyTree(keyPath, false);
+                    baseKey.DeleteSubKeyTree(keyPath, false);
 
                     return;
                 }
 
                 _log.Debug(@"Deleting HKLM\{keyPath} (if it exists)", keyPath);
                 // Non-recursive delete fails when the key still has subkeys.
-                hklm.DeleteSubKey(keyPath, false);
+                baseKey.DeleteSubKey(keyPath, false);
             }
         }
 
@@ -207,11 +207,11 @@ namespace ConfigurationApp.Utilities
 
             var isRemoved = false;
 
-            foreach (var is64Bit in new[] { RegistryView.Registry32, RegistryView.Registry64 })
+            foreach (var view in new[] { RegistryView.Registry32, RegistryView.Registry64 })
             {
-                using (var hklm = RegistryKey.OpenBaseKey(root, is64Bit))
+                using (var baseKey = RegistryKey.OpenBaseKey(root, view))
                 {
-                    using (var key = hklm.OpenSubKey(keyPath, true))
+                    using (var key = baseKey.OpenSubKey(keyPath, true))
                     {
                         // Opened writable; a missing value is ignored because throwOnMissingValue
                         // is false.
@@ -260,9 +260,9 @@ namespace ConfigurationApp.Utilities
                 throw new ArgumentNullException(nameof(valueName));
             }
 
-            using (var hklm = RegistryKey.OpenBaseKey(root, is64Bit ? RegistryView.Registry64 : RegistryView.Registry32))
+            using (var baseKey = RegistryKey.OpenBaseKey(root, is64Bit ? RegistryView.Registry64 : RegistryView.Registry32))
             {
-                using (var key = hklm.OpenSubKey(keyPath, true))
+                using (var key = baseKey.OpenSubKey(keyPath, true))
                 {
                     if (value == null)
                     {
