@@ -148,8 +148,8 @@ namespace ConfigurationApp.Utilities
         /// </summary>
         public bool StopSvs(string svsName)
         {
-            bool flag = false;
-            IProcessHelpers cmd = new ProcessHelpers();
+            bool isStopped = false;
+            IProcessHelpers processHelpers = new ProcessHelpers();
 
             try
             {
@@ -165,22 +165,22 @@ namespace ConfigurationApp.Utilities
                 }
 
                 // A missing service also ends here as success, without any fallback.
-                flag = true;
+                isStopped = true;
             }
             catch (Exception ex)
             {
-                flag = false;
+                isStopped = false;
                 _log.Info(svsName, ex.Message);
             }
 
             // The name goes into a command line, so any name containing shell metacharacters skips
             // the command fallback and goes straight to the kill.
-            if (!flag && IsSafeCommandArgument(svsName))
+            if (!isStopped && IsSafeCommandArgument(svsName))
             {
                 try
                 {
                     _log.Info("NET STOP {0}", svsName);
-                    cmd.Execute($"NET STOP {svsName}");
+                    processHelpers.Execute($"NET STOP {svsName}");
                 }
                 catch (Exception ex)
                 {
@@ -191,42 +191,42 @@ namespace ConfigurationApp.Utilities
                 try
                 {
                     _log.Info("sc delete {0} & exit", svsName);
-                    // This unregisters the service rather than merely stopping it; flag is set
+                    // This unregisters the service rather than merely stopping it; isStopped is set
                     // even if NET STOP failed.
-                    cmd.Execute(string.Format("sc delete {0} & exit", svsName));
+                    processHelpers.Execute(string.Format("sc delete {0} & exit", svsName));
 
-                    flag = true;
+                    isStopped = true;
                 }
                 catch (Exception ex)
                 {
                     _log.Info(string.Format("sc delete {0} & exit", svsName));
                     _log.Info(ex.Message);
 
-                    flag = false;
+                    isStopped = false;
                 }
             }
 
-            if (!flag)
+            if (!isStopped)
             {
                 try
                 {
                     _log.Info("process kill {0}", svsName);
                     // Reached only when the command fallback was skipped or its sc delete step
                     // threw.
-                    cmd.Kill(svsName);
+                    processHelpers.Kill(svsName);
 
-                    flag = true;
+                    isStopped = true;
                 }
                 catch (Exception ex)
                 {
                     _log.Info(string.Format("process kill {0} failed.", svsName));
                     _log.Info(ex.Message);
 
-                    flag = false;
+                    isStopped = false;
                 }
             }
 
-            return flag;
+            return isStopped;
         }
 
         private static bool IsSafeCommandArgument(string value)
@@ -546,9 +546,7 @@ namespace ConfigurationApp.Utilities
 
             // Lists every installed service once and filters with a case-insensitive name match;
             // controllers that are not kept are not disposed.
-            var serviceControllers = ServiceController.GetServices().Where(a => serviceNames.Contains(a.ServiceName, StringComparer.OrdinalIgnoreCase)).Select(a => new ServiceControllerWrapper(a)).ToArray();
-
-            return serviceControllers;
+            return ServiceController.GetServices().Where(a => serviceNames.Contains(a.ServiceName, StringComparer.OrdinalIgnoreCase)).Select(a => new ServiceControllerWrapper(a)).ToArray();
         }
 
         public bool IsServiceInstalled(string serviceName)
