@@ -43,18 +43,18 @@ namespace ConfigurationApp.Utilities
 
     public static string GetMariaDBBinPath()
     {
-      var progaramPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles));
+      var programPath = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
       // Matches folders whose name starts with "MariaDB", newest name first by ordinal-descending
       // sort, so "MariaDB 10.5" is tried before "MariaDB 10.4" but "MariaDB 9" would sort above
       // both.
-      var mariaDBPath = new DirectoryInfo(progaramPath).GetDirectories().Where(t => t.Name.IndexOf("MariaDB", StringComparison.CurrentCultureIgnoreCase) == 0).OrderByDescending(t => t.Name).ToArray();
+      var mariaDBDirectories = new DirectoryInfo(programPath).GetDirectories().Where(t => t.Name.IndexOf("MariaDB", StringComparison.CurrentCultureIgnoreCase) == 0).OrderByDescending(t => t.Name).ToArray();
 
-      for (var i = 0; i < mariaDBPath.Length; i++)
+      for (var i = 0; i < mariaDBDirectories.Length; i++)
       {
-        var installPath1 = Path.Combine(progaramPath, mariaDBPath[i].Name, "bin", MySqlDumpExe);
-        if (File.Exists(installPath1))
+        var installPath = Path.Combine(programPath, mariaDBDirectories[i].Name, "bin", MySqlDumpExe);
+        if (File.Exists(installPath))
         {
-          return Path.GetDirectoryName(installPath1);
+          return Path.GetDirectoryName(installPath);
         }
       }
       // Empty means no MariaDB folder under Program Files holds bin\mysqldump.exe; ExecCommand
