@@ -25,7 +25,7 @@ namespace ConfigurationApp.Utilities
       var moduleName = entryAssembly?.Modules.FirstOrDefault()?.Name;
       // Default log path used when no logFile option is given, e.g. %TEMP%\Setup.exe.log for an
       // entry module named Setup.exe.
-      _logFilePath = Path.Combine(Path.GetTempPath(), $"{moduleName ?? "this hurts"}.log"); ;
+      _logFilePath = Path.Combine(Path.GetTempPath(), $"{moduleName ?? "this hurts"}.log");
     }
 
     public InstallationAction Action { get; private set; }
@@ -62,14 +62,14 @@ namespace ConfigurationApp.Utilities
     {
       if (args == null)
       {
-        throw new ArgumentNullException("args");
+        throw new ArgumentNullException(nameof(args));
       }
 
       // Each enum member name is a flag, e.g. "/Uninstall", "-repair" or "RollbackInstall" all
       // match.
       return Enum
           .GetValues(typeof(T)).Cast<T>()
-          .Where(@_ => args.Any(a => Regex.IsMatch(a, $"^[//-]?{@_}$", RegexOptions.IgnoreCase)))
+          .Where(flag => args.Any(a => Regex.IsMatch(a, $"^[/-]?{flag}$", RegexOptions.IgnoreCase)))
           .Distinct();
     }
 
@@ -99,7 +99,7 @@ namespace ConfigurationApp.Utilities
 
       // The label is not escaped, so regex characters in a label would change the pattern.
       // Everything after the first = or : is kept, so "logFile=C:\a.log" yields "C:\a.log".
-      var regex = new Regex("^[//-]?" + label + "[=:](.+)$", RegexOptions.IgnoreCase);
+      var regex = new Regex("^[/-]?" + label + "[=:](.+)$", RegexOptions.IgnoreCase);
 
       // A parameter given more than once is rejected rather than letting one occurrence win.
       if (args.Count(a => regex.IsMatch(a)) > 1)
