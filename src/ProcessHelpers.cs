@@ -18,8 +18,7 @@ namespace ConfigurationApp.Utilities
 
     public IEnumerable<string> Execute(string executablePath, params string[] parameters)
     {
-      // -1 means wait without a time limit.
-      return Execute(executablePath, -1, parameters);
+      return Execute(executablePath, Timeout.Infinite, parameters);
     }
 
     public void Kill(params string[] processNames)
@@ -100,7 +99,7 @@ namespace ConfigurationApp.Utilities
         process.BeginErrorReadLine();
         process.BeginOutputReadLine();
 
-        if (timeout == -1)
+        if (timeout == Timeout.Infinite)
         {
           process.WaitForExit();
         }
@@ -193,7 +192,7 @@ namespace ConfigurationApp.Utilities
     /// Waits for every running process with this name in turn, so the total wait can reach the
     /// timeout multiplied by the number of matches.
     /// </summary>
-    private void WaitForExit(string processName, int timeout = -1)
+    private void WaitForExit(string processName, int timeout = Timeout.Infinite)
     {
       foreach (var process in Process.GetProcessesByName(processName))
       {
